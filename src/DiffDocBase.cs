@@ -64,6 +64,13 @@ namespace NorroNex.XmlDiffPatch.View {
 			get { return DiffDocBase._filePath2; }
 			set {DiffDocBase._filePath2 = value; }
 		}
+		/// <summary>
+		/// Compares the file at FilePath1 (the source) with the file at FilePath2 (the changed
+		/// file) and makes the result the current document of every view.
+		/// </summary>
+		public static void LoadFiles() {
+			DiffDocBase.currentDoc = XmlDiffView.Compare(DiffDocBase._filePath1, DiffDocBase._filePath2);
+		}
 		#endregion
 		#region Static Searching functions
 		/// <summary>

@@ -127,12 +127,12 @@ namespace NorroNex.XmlDiffPatch.View
 
         /// <summary>
         /// Walks the view tree depth first, and each element emits one paragraph per pane before
-        /// its children do. Any node that is not an XML declaration is cast to XmlDiffViewElement,
-        /// so any other node type reaching here throws InvalidCastException.
+        /// its children do. Only elements and the XML declaration emit a line; other nodes add
+        /// none to either document, so both stay line-aligned.
         /// </summary>
         private static void RTFInterateNodes(XmlDiffViewNode aNode)
         {
-            if (aNode._nodeType != XmlNodeType.XmlDeclaration)
+            if (aNode._nodeType == XmlNodeType.Element)
             {
                 XmlDiffViewElement iNode = (XmlDiffViewElement) aNode;
                 BuildRTFDocs(iNode);
@@ -573,11 +573,11 @@ namespace NorroNex.XmlDiffPatch.View
                 // appended after it. That space counts toward the alignment padding.
                 if (XmlDiffView.HtmlWriteToPane[(int)attr._op, paneNo])
                 {
-                    // The first attribute is separated from the element name by one space. space
-                    // is always empty, so later attributes rely on the trailing space appended at
-                    // the end of the loop.
+                    // The first attribute is separated from the element name by one space in the
+                    // running run. space is always empty, so later attributes rely on the trailing
+                    // space appended at the end of the loop.
                     if (attr == _attributes)
-                        p1.AppendText(" ");
+                        rfmtText.AppendText(" ");
                     else
                         p1.AppendText(space);
                     if (attr._op == XmlDiffViewOperation.Change)

@@ -40,10 +40,10 @@ namespace NorroNex.XmlDiffPatch.View {
 		/// </summary>
 		/// <param name="sPath">Full path with Filename and extension</param>
 		public static void SaveXmlDiffViewDocument(string sPath) {
-			// Writes only the first child of the current document; a null current document throws
+			// Writes the XML of the whole current document; a null current document throws
 			// here, and the writer is left open if Write throws.
 			StreamWriter wStreamer = new StreamWriter(sPath);
-			wStreamer.Write(DiffDocBase.currentDoc.FirstChildNode.OuterXml);
+			wStreamer.Write(DiffDocBase.currentDoc.OuterXml);
 			wStreamer.Flush();
 			wStreamer.Close();
 			wStreamer.Dispose();

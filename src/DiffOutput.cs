@@ -207,23 +207,22 @@ public class DiffSummary : DiffDocBase
                 switch (diffatt._op) 
                 {
                     case XmlDiffViewOperation.Add: 
+                        // Counts only when the leaf of this operation already existed. TreeBranch
+                        // counts the first one itself, so each attribute is counted once.
                         if (addLeaf == null) addLeaf = TreeBranch(newNode, diffatt);
-                        // Counts only when a leaf already existed. TreeBranch counts the first one
-                        // itself, so each attribute is counted once. The unbraced aLeaf assignment
-                        // always runs.
-                        if (aLeaf != null) addcount++; aLeaf = addLeaf;
+                        else addcount++; aLeaf = addLeaf;
                         break;
                     case XmlDiffViewOperation.Change: 
                         if (changeLeaf == null) changeLeaf = TreeBranch(newNode, diffatt);
-                        if (aLeaf != null) changecount++; aLeaf = changeLeaf;
+                        else changecount++; aLeaf = changeLeaf;
                         break;
                     case XmlDiffViewOperation.Remove: 
                         if (removeLeaf == null) removeLeaf = TreeBranch(newNode, diffatt);
-                        if (aLeaf != null) removecount++; aLeaf = removeLeaf;
+                        else removecount++; aLeaf = removeLeaf;
                         break;
                     case XmlDiffViewOperation.MoveFrom:
                         if (moveFromLeaf == null) moveFromLeaf = TreeBranch(newNode, diffatt);
-                        if (aLeaf != null) movefromcount++; aLeaf = moveFromLeaf;
+                        else movefromcount++; aLeaf = moveFromLeaf;
                         break;
                     // Returns at once and leaves the attributes after it unprocessed.
                     case XmlDiffViewOperation.MoveTo: return;

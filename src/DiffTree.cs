@@ -125,14 +125,14 @@ namespace NorroNex.XmlDiffPatch.View
                     theTreeNodes1[1].Expand();
 
 
-                // The first built pair becomes the root of each tree; later pairs go under the
-                // last node.
-                if (_sourceTree.Nodes.Count == 0)
+                // A full build adds every top-level pair as a root of each tree; a redraw adds its
+                // pair under the last node, or as the root of an empty tree.
+                if (_sourceTree.Nodes.Count == 0 || StartNode == null)
                     _sourceTree.Nodes.Add(theTreeNodes1[0]);
                 else
                     lastNode1.Nodes.Add(theTreeNodes1[0]);
 
-                if (_compareTree.Nodes.Count == 0)
+                if (_compareTree.Nodes.Count == 0 || StartNode == null)
                     _compareTree.Nodes.Add(theTreeNodes1[1]);
                 else
                     lastNode2.Nodes.Add(theTreeNodes1[1]);

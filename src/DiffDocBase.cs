@@ -79,7 +79,7 @@ namespace NorroNex.XmlDiffPatch.View {
 		/// document depth and sibling count.
 		/// </summary>
 		internal static void SearchByOpId(CommonDiffNode sDiff,CommonDiffNode aDiff, System.Collections.ArrayList theStuff) {
-			if (aDiff != sDiff &&   // Don't want the same thing twice
+			if (aDiff.DiffViewNode != sDiff.DiffViewNode &&   // Don't want the same thing twice
 				!sDiff._opid.Equals(0) &&   //We don't want to search unidentified objects
 				sDiff._opid.Equals(aDiff._opid) //this object comes from the same original node
 				) 

@@ -312,7 +312,7 @@ namespace NorroNex.XmlDiffPatch.View
 
         /// <summary>
         /// Text nodes show only their value; other nodes show prefix:localName with a colour from
-        /// comparing them to _changeInfo. With no prefix the text begins with a bare ":".
+        /// comparing them to _changeInfo. With no prefix the text is the bare localName.
         /// </summary>
         private static void DrawTreeNodeNameChange(TreeNode aLeaf, CommonDiffNode newNode, bool toggle)
         {
@@ -349,7 +349,7 @@ namespace NorroNex.XmlDiffPatch.View
                 {
                     newColor = theLocalName == newNode._changeInfo._localName ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
                     aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)newColor]);
-                    aLeaf.Text = thePrefix + ":" + theLocalName;
+                    aLeaf.Text = theLocalName;
                 }
             }
             // The tag links the leaf back to its diff node for FindLeaf and selection.

@@ -105,6 +105,7 @@ namespace DiffView.Tests
             Assert.Equal(trees[0].Nodes.Count, trees[1].Nodes.Count);
             Assert.Equal(6, source.Nodes.Count);
             Assert.Equal(6, compare.Nodes.Count);
+            Assert.Equal(new[] { "shelf", "rack" }, new[] { source.Nodes[1].Text, compare.Nodes[1].Text });
             Assert.Equal(new[] { "old", "" }, new[] { source.Nodes[3].Text, compare.Nodes[3].Text });
             Assert.Equal(Color.FromName("red"), source.Nodes[3].BackColor);
             Assert.Equal(new[] { "", "dvd" }, new[] { source.Nodes[5].Text, compare.Nodes[5].Text });
@@ -152,7 +153,9 @@ namespace DiffView.Tests
             Diff.Summary();
             object from = DiffSummary.SummaryMoveFromList.Nodes[0].Tag;
             Assert.Equal("lib/shelf/label", DiffSummary.NodePath(from));
-            object partner = DiffTree.SearchByOpId(from).Cast<object>().Single(node => DiffSummary.NodePath(node) == "lib/book/label");
+            object[] found = DiffTree.SearchByOpId(from).Cast<object>().ToArray();
+            Assert.DoesNotContain(found, node => Prop(node, "DiffViewNode") == Prop(from, "DiffViewNode"));
+            object partner = found.Single(node => DiffSummary.NodePath(node) == "lib/book/label");
             Assert.Equal(XmlDiffViewOperation.MoveTo, Prop(partner, "_op"));
             Assert.NotEqual(0, Prop(from, "_opid"));
             Assert.Equal(Prop(from, "_opid"), Prop(partner, "_opid"));

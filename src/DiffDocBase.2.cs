@@ -16,11 +16,14 @@ namespace NorroNex.XmlDiffPatch.View
         public static TreeNode XPathString(string xpath)
         {
             TreeNode testnode = new TreeNode("Results");
-            // Queries start from the node after the first top-level node, which is normally the
-            // root element following the XML declaration. Both the root and the context argument
-            // are that same node.
-            XmlDiffPathNodeList xList = XmlDiffPath.SelectNodes((XmlDiffViewParentNode)CurrentDocument.FirstChildNode._nextSibbling, 
-                (XmlDiffViewParentNode)CurrentDocument.FirstChildNode._nextSibbling, xpath);
+            // Queries start from the root element, the first top-level element, whether or not an
+            // XML declaration stands before it. Both the root and the context argument are that
+            // same node.
+            XmlDiffViewNode root = CurrentDocument.FirstChildNode;
+            while (root._nodeType != XmlNodeType.Element)
+                root = root._nextSibbling;
+            XmlDiffPathNodeList xList = XmlDiffPath.SelectNodes((XmlDiffViewParentNode)root, 
+                (XmlDiffViewParentNode)root, xpath);
             while (xList.MoveNext())
             {
                 string nodeText = "";
@@ -378,8 +381,9 @@ namespace NorroNex.XmlDiffPatch.View
             }
             else
             {
-                // Without a prefix, only the local names are compared.
-                op = (thelocalName == newNode._changeInfo._localName) ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
+                // Without a prefix, only the local names are compared, in both panes the node's own
+                // against the one in _changeInfo.
+                op = (newNode._localName == newNode._changeInfo._localName) ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
                 switch (op)
                 {
                     case XmlDiffViewOperation.Change:
@@ -446,13 +450,13 @@ namespace NorroNex.XmlDiffPatch.View
                 {
                     case XmlDiffViewOperation.Change:
                         paneNo = 1 + (int)attrop;
-                        RtfFormattedText fmt = new RtfFormattedText(prefix + ":" + localName, FontBold(attrop), paneNo);
+                        RtfFormattedText fmt = new RtfFormattedText(prefix + ":", FontBold(attrop), paneNo);
                         p1.AppendText(fmt);
                         rfmtText = new RtfFormattedText((RtfCharacterFormatting)0, 1);
                         p1.AppendText(rfmtText);
                         break;
                     default:
-                        rfmtText.AppendText(" " + prefix + ":" + localName);
+                        rfmtText.AppendText(" " + prefix + ":");
                         break;
                 }
             }
@@ -503,8 +507,8 @@ namespace NorroNex.XmlDiffPatch.View
             {
 
                 // This covers namespace declarations, both prefixed (xmlns:p) and default (xmlns).
-                // The name is written plain and only the value is coloured. An attribute that has
-                // no prefix and is not xmlns writes nothing when prefixes are not ignored.
+                // The name is written plain and only the value is coloured. Any other attribute
+                // writes its prefix, if it has one, plain and the rest in the operation colour.
                 if (attr._prefix == "xmlns" || (attr._localName == "xmlns" && attr._prefix == String.Empty))
                 {
                     rfmtText.AppendText(attr._name);
@@ -523,9 +527,10 @@ namespace NorroNex.XmlDiffPatch.View
 
 
                 }
-                else if (attr._prefix != String.Empty)
+                else
                 {
-                    rfmtText.AppendText(attr._prefix + ":");
+                    if (attr._prefix != String.Empty)
+                        rfmtText.AppendText(attr._prefix + ":");
                     switch (opForColor)
                     {
                         case XmlDiffViewOperation.Match:

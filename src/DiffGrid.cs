@@ -261,9 +261,9 @@ namespace NorroNex.XmlDiffPatch.View
                     cells[Columns[i, 2]].Value = "=\"" + attr._value + "\"";
                 }
                 else
-                    if (attr._prefix != string.Empty)
                 {
-                    cells[Columns[i, 0]].Value = attr._prefix + ":";
+                    if (attr._prefix != string.Empty)
+                        cells[Columns[i, 0]].Value = attr._prefix + ":";
                     cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[TI]);
                     cells[Columns[i, 1]].Value = attr._localName;
                     cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[TI]);
@@ -294,12 +294,13 @@ namespace NorroNex.XmlDiffPatch.View
                 DataGridViewRow aRow = null;
                 DataGridViewCell[] theCells = null;
                 // cursor is one ahead of the row index: the first attribute gives cursor 2 and row
-                // 1; a new row is added only once cursor passes Rows.Count - 1.
+                // 1; a new row is added only where that row is not there yet or is the grid's
+                // new-row placeholder.
                 int cursor = 1;
                 while (theAttribute != null)
                 {
                     cursor = cursor + 1;
-                    if (cursor > theGrid.Rows.Count - 1)
+                    if (cursor > theGrid.Rows.Count || theGrid.Rows[cursor - 1].IsNewRow)
                         aRow = theGrid.Rows[theGrid.Rows.Add()];
 
                     else

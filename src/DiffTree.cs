@@ -168,13 +168,13 @@ namespace NorroNex.XmlDiffPatch.View
         }
 
         /// <summary>
-        /// Follows the first child at each level down to a leaf.
+        /// Follows the last child at each level down to a leaf.
         /// </summary>
         private static TreeNode FindLastNode(TreeNode tNode)
         {
             TreeNode retNode = tNode;
             if (tNode.Nodes.Count != 0)
-                retNode = FindLastNode(tNode.Nodes[0]);
+                retNode = FindLastNode(tNode.Nodes[tNode.Nodes.Count - 1]);
             return retNode;
         }
         #endregion
@@ -323,7 +323,7 @@ namespace NorroNex.XmlDiffPatch.View
             if (newNode._nodeType == System.Xml.XmlNodeType.Text)
             {// We don't need a prefix or a localname we need the value only.
                 
-                newColor = theLocalName == newNode._changeInfo._localName ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
+                newColor = newNode._value == newNode._changeInfo._value ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
                 aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)newColor]);
                 if (toggle)
                     aLeaf.Text = newNode._changeInfo._value;
@@ -367,7 +367,7 @@ namespace NorroNex.XmlDiffPatch.View
             else if (DiffDocBase._ignorePrefixes)
                 aLeaf.Text = newNode._name;
             else if (!DiffDocBase._ignorePrefixes)
-                aLeaf.Text = newNode._localName;
+                aLeaf.Text = newNode._name;
 
             aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)opForColor]);
             aLeaf.Tag = newNode;
@@ -446,12 +446,11 @@ namespace NorroNex.XmlDiffPatch.View
                     aLeaf.Text = attr._name + "=\"" + attr._value + "\"";
                 }
                 else
-                    if (attr._prefix != string.Empty)
-                    {
-                        aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)opForColor]);
-                        aLeaf.Text = attr._prefix + ":" + attr._name + "=\"" + attr._value + "\"";
+                {
+                    aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)opForColor]);
+                    aLeaf.Text = attr._name + "=\"" + attr._value + "\"";
 
-                    }
+                }
             }
             else
             {
@@ -576,7 +575,8 @@ namespace NorroNex.XmlDiffPatch.View
         /// Used to select an element of the common IDiff interface and expand the nodes accordingly
         /// </summary>
         /// <param name="NodeName">This object must be of type IDiffNode</param>
-        ///  <param name="useSendObj">true to select the passed node itself instead of the selected nodes</param>
+        ///  <param name="useSendObj">true to select the passed node itself instead of the selected nodes,
+        ///  as is done also while SelectedNodes is null</param>
         public static void SetSelectNode(object NodeName,bool useSendObj)
         {
             CommonDiffNode theNode = (CommonDiffNode)NodeName;
@@ -593,7 +593,7 @@ namespace NorroNex.XmlDiffPatch.View
             if (theNode._op == XmlDiffViewOperation.Remove) //Remove's don't push this information. We have to pop through the document for the info
                     foreColor = string.Empty;
 
-            if (!useSendObj)
+            if (!useSendObj && _selectedNodes != null)
             {//We are only going to select one. The node level must be declared in documents.
                 // This is the way to select a node 1 at a time.  I.E only the one node is selected
                 // not multiple nodes from the same document. This is neccessary when traversing

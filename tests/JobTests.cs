@@ -139,11 +139,14 @@ namespace DiffView.Tests
             Assert.Equal("b", source.Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
             Assert.Empty(source.Nodes[0].Nodes[0].Nodes);
 
+            // An earlier node beside the chain stays; the chain's end is replaced.
+            source.Nodes[0].Nodes.Insert(0, new TreeNode("z"));
+            compare.Nodes[0].Nodes.Insert(0, new TreeNode("z"));
             DiffTree.BuildTreeDocs(e);
-            TreeNode b = source.Nodes[0].Nodes.Cast<TreeNode>().Single();
-            Assert.Equal("b", b.Text);
+            Assert.Equal(new[] { "z", "b" }, Diff.Texts(source.Nodes[0].Nodes));
+            TreeNode b = source.Nodes[0].Nodes[1];
             Assert.Equal("x=\"1\"", b.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text);
-            Assert.Equal("x=\"2\"", compare.Nodes[0].Nodes[0].Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text);
+            Assert.Equal("x=\"2\"", compare.Nodes[0].Nodes[1].Nodes[0].Nodes[0].Nodes[0].Nodes[0].Text);
         }
 
         [Fact]
@@ -171,6 +174,12 @@ namespace DiffView.Tests
             DiffTree.SetSelectNode(book.Tag, true);
             Assert.Same(book, trees[0].SelectedNode);
             Assert.Same(trees[1].Nodes[1].Nodes[4], trees[1].SelectedNode);
+
+            // With no selection list, the node passed is the one selected.
+            TreeNode cd = trees[0].Nodes[1].Nodes[2];
+            DiffTree.SetSelectNode(cd.Tag, false);
+            Assert.Same(cd, trees[0].SelectedNode);
+            Assert.Same(trees[1].Nodes[1].Nodes[2], trees[1].SelectedNode);
         }
 
         [Fact]
@@ -186,6 +195,12 @@ namespace DiffView.Tests
             Assert.Equal(new object[] { "lang", "=\"en\"", "lang", "=\"de\"" }, new[] { 1, 2, 4, 5 }.Select(i => lang.Cells[i].Value));
             Assert.Equal(Color.FromName("lightgreen"), lang.Cells[2].Style.BackColor);
             Assert.Equal(Color.FromName("lightgreen"), lang.Cells[5].Style.BackColor);
+
+            // Pane 1 reuses pane 0's rows also in a grid without the new-row placeholder.
+            grid = new DataGridView { ColumnCount = 6, AllowUserToAddRows = false };
+            DiffGrid.BuildGridRows(trees[0].Nodes[1].Nodes[0].Tag, grid);
+            Assert.Equal(3, grid.Rows.Count);
+            Assert.Equal(new object[] { "lang", "=\"en\"", "lang", "=\"de\"" }, new[] { 1, 2, 4, 5 }.Select(i => grid.Rows[2].Cells[i].Value));
         }
 
         [Fact]
@@ -242,6 +257,8 @@ namespace DiffView.Tests
             Assert.Contains("<book id=\"b1\" lang", rtf1);
             Assert.Contains(@"{\cf7 en}", rtf1);
             Assert.Contains(@"{\cf7 de}", rtf2);
+            Assert.Contains(@"{\cf7 shelf }", rtf1);
+            Assert.Contains(@"{\cf7 rack }", rtf2);
         }
 
         [Fact]
@@ -255,6 +272,9 @@ namespace DiffView.Tests
             TreeNode none = ProcessXPath.XPathString("7");
             Assert.Equal("Results", none.Text);
             Assert.Empty(none.Nodes);
+
+            Diff.Load("<r><e/></r>", "<r><e/><f/></r>");
+            Assert.Equal(new[] { "e", "f" }, Diff.Texts(ProcessXPath.XPathString("*").Nodes));
         }
 
         [Fact]

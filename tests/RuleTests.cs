@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using NorroNex.XmlDiffPatch.View;
@@ -24,6 +25,42 @@ namespace DiffView.Tests
             DiffRTF.ProcessRTFDiff(OutputType.RTFOnly);
             Assert.Contains(@"{\cf7 version=""1.0""}", File.ReadAllText(path1));
             Assert.Contains(@"{\cf7 version=""1.0"" standalone=""yes""}", File.ReadAllText(path2));
+        }
+
+        [Fact]
+        public void PrefixedAndPlainNamesShowInEveryView()
+        {
+            Diff.Load("<r xmlns:p=\"urn:p\"><p:e id=\"1\" p:a=\"1\"/></r>", "<r xmlns:p=\"urn:p\"><p:e id=\"1\" p:a=\"2\"/></r>");
+            string path1 = DiffDocBase.FilePath1 + ".rtf";
+            DiffRTF.ProcessRTFDiff(OutputType.RTFOnly);
+            Assert.Contains(@" p:a}=""{\cf7 1}""", File.ReadAllText(path1));
+
+            // With prefixes not ignored, too, plain names keep their place beside prefixed ones.
+            Prefixes.Ignore = false;
+            try
+            {
+                TreeNode e = Diff.Trees()[0].Nodes[0].Nodes[1];
+                Assert.Equal("p:e", e.Text);
+                Assert.Equal("id=\"1\"", e.Nodes[0].Text);
+
+                DataGridView grid = new DataGridView { ColumnCount = 6 };
+                DiffGrid.BuildGridRows(e.Tag, grid);
+                Assert.Equal(new object[] { "id", "1", "id", "1" }, new[] { 1, 2, 4, 5 }.Select(i => grid.Rows[1].Cells[i].Value));
+
+                path1 = DiffDocBase.FilePath1 + ".rtf";
+                DiffRTF.ProcessRTFDiff(OutputType.RTFOnly);
+                Assert.Contains("<p:e id=\"1\" ", File.ReadAllText(path1));
+            }
+            finally
+            {
+                Prefixes.Ignore = true;
+            }
+        }
+
+        /// <summary>Sets the prefix option as a program would, through a class of its own.</summary>
+        class Prefixes : DiffDocBase
+        {
+            public static bool Ignore { set { _ignorePrefixes = value; } }
         }
 
         [Fact]

@@ -112,12 +112,14 @@ namespace NorroNex.XmlDiffPatch.View
             // another suffix.
             FilePath1 = FilePath1 + ".rtf";
             FilePath2 = FilePath2 + ".rtf";
-            TextWriter twriter1 = new StreamWriter(FilePath1);
-            TextWriter twriter2 = new StreamWriter(FilePath2);
-            writer.Write(twriter1, rtf1);
-            writer.Write(twriter2, rtf2);
-            twriter1.Close();
-            twriter2.Close();
+            using (TextWriter twriter1 = new StreamWriter(FilePath1))
+            using (TextWriter twriter2 = new StreamWriter(FilePath2))
+            {
+                writer.Write(twriter1, rtf1);
+                writer.Write(twriter2, rtf2);
+                twriter1.Close();
+                twriter2.Close();
+            }
         } // RTFDiifDisplay
 
         public static void BuildRTFDocsOnly()
@@ -354,12 +356,12 @@ namespace NorroNex.XmlDiffPatch.View
                 theprefix = newNode._changeInfo._prefix;
                 thelocalName = newNode._changeInfo._localName;
             }
-            if (newNode._prefix != string.Empty)
+            if (theprefix != string.Empty)
             {
                 // With _ignorePrefixes set, the prefix is always written plain. Otherwise the
-                // prefix shown is compared with the one in _changeInfo. Pane 0 shows the node's
-                // own prefix, and the check looks only at whether the node itself has one.
-                op = DiffDocBase._ignorePrefixes ? XmlDiffViewOperation.Ignore : (theprefix == newNode._changeInfo._prefix) ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
+                // node's own prefix is compared with the one in _changeInfo. Pane 0 shows the
+                // node's own prefix and pane 1 the changed one, each only where that pane has one.
+                op = DiffDocBase._ignorePrefixes ? XmlDiffViewOperation.Ignore : (newNode._prefix == newNode._changeInfo._prefix) ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
                 RtfFormattedText fmt;
                 switch (op)
                 {

@@ -41,12 +41,15 @@ namespace NorroNex.XmlDiffPatch.View {
 		/// <param name="sPath">Full path with Filename and extension</param>
 		public static void SaveXmlDiffViewDocument(string sPath) {
 			// Writes the XML of the whole current document; a null current document throws
-			// here, and the writer is left open if Write throws.
+			// here, and the writer is closed all the same.
 			StreamWriter wStreamer = new StreamWriter(sPath);
-			wStreamer.Write(DiffDocBase.currentDoc.OuterXml);
-			wStreamer.Flush();
-			wStreamer.Close();
-			wStreamer.Dispose();
+			try {
+				wStreamer.Write(DiffDocBase.currentDoc.OuterXml);
+				wStreamer.Flush();
+			} finally {
+				wStreamer.Close();
+				wStreamer.Dispose();
+			}
 		}
 
 		/// <summary>

@@ -154,10 +154,10 @@ namespace NorroNex.XmlDiffPatch.View
 
 
             // With prefixes ignored, a changed prefix keeps its normal colour and is not marked as
-            // a change.
-            if (newNode._prefix != string.Empty)
+            // a change. Each pane shows its own prefix, where it has one.
+            if (!string.IsNullOrEmpty(thePrefix))
             {
-                newColor = _ignorePrefixes ? XmlDiffViewOperation.Ignore : (thePrefix == newNode._changeInfo._prefix ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change);
+                newColor = _ignorePrefixes ? XmlDiffViewOperation.Ignore : (newNode._prefix == newNode._changeInfo._prefix ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change);
                 switch (newColor)
                 {
                     case XmlDiffViewOperation.Change:
@@ -177,9 +177,9 @@ namespace NorroNex.XmlDiffPatch.View
             }
             else
             {
-                // Both the original and the changed pane compare against _changeInfo, so a renamed
-                // element is marked in both panes.
-                newColor = theLocalName == newNode._changeInfo._localName ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
+                // Both the original and the changed pane compare the node's own local name with
+                // _changeInfo's, so a renamed element is marked in both panes.
+                newColor = newNode._localName == newNode._changeInfo._localName ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
                 if (newColor == XmlDiffViewOperation.Change)
                     cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[(int)newColor]);
 

@@ -312,7 +312,8 @@ namespace NorroNex.XmlDiffPatch.View
 
         /// <summary>
         /// Text nodes show only their value; other nodes show prefix:localName with a colour from
-        /// comparing them to _changeInfo. With no prefix the text is the bare localName.
+        /// comparing the node to _changeInfo, the same in both panes. With no prefix the text is
+        /// the bare localName.
         /// </summary>
         private static void DrawTreeNodeNameChange(TreeNode aLeaf, CommonDiffNode newNode, bool toggle)
         {
@@ -338,16 +339,16 @@ namespace NorroNex.XmlDiffPatch.View
                     thePrefix = newNode._changeInfo._prefix;
                     theLocalName = newNode._changeInfo._localName;
                 }
-                if (newNode._prefix != string.Empty)
+                if (thePrefix != string.Empty)
                 {
-                    newColor = _ignorePrefixes ? XmlDiffViewOperation.Ignore : (thePrefix == newNode._changeInfo._prefix ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change);
+                    newColor = _ignorePrefixes ? XmlDiffViewOperation.Ignore : (newNode._prefix == newNode._changeInfo._prefix ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change);
                     
                     aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)newColor]);
                     aLeaf.Text = thePrefix + ":" + theLocalName;
                 }
                 else
                 {
-                    newColor = theLocalName == newNode._changeInfo._localName ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
+                    newColor = newNode._localName == newNode._changeInfo._localName ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
                     aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)newColor]);
                     aLeaf.Text = theLocalName;
                 }

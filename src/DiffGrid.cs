@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.XmlDiffPatch;
@@ -16,10 +15,7 @@ namespace NorroNex.XmlDiffPatch.View
         public static void BuildGridRows(object passNode, DataGridView theGrid)
         {
             CommonDiffNode newNode = (CommonDiffNode)passNode;
-            bool toggle = false; // Used to determine what is to print
             XmlDiffViewOperation opForColor = newNode._op;
-            ArrayList nsList = new ArrayList();
-            ArrayList attrList = new ArrayList();
 
             theGrid.Rows.Clear();
 
@@ -39,9 +35,9 @@ namespace NorroNex.XmlDiffPatch.View
                             {
                                 opForColor = XmlDiffViewOperation.Match; //We are only going to print old value -->[new value] then return to match
                                 if (i == 0)
-                                    DrawNodeChange(aRow.Cells, newNode, toggle, i);
+                                    DrawNodeChange(aRow.Cells, newNode, false, i);
                                 else
-                                    DrawNodeChange(aRow.Cells, newNode, !toggle, i);
+                                    DrawNodeChange(aRow.Cells, newNode, true, i);
                                 break;
                             }
                         default:
@@ -289,10 +285,8 @@ namespace NorroNex.XmlDiffPatch.View
 
             if (_attributes != null)
             {
-                ArrayList attrList = new ArrayList();
                 XmlDiffViewAttribute theAttribute = _attributes;
                 DataGridViewRow aRow = null;
-                DataGridViewCell[] theCells = null;
                 // cursor is one ahead of the row index: the first attribute gives cursor 2 and row
                 // 1; a new row is added only where that row is not there yet or is the grid's
                 // new-row placeholder.

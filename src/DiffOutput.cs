@@ -107,7 +107,7 @@ public class DiffSummary : DiffDocBase
         while (aNode != null) 
         {
             AddNode(CommonDiffNode.GeneralizeNode(aNode));
-            aNode = (XmlDiffViewNode)aNode._nextSibbling;
+            aNode = aNode._nextSibbling;
         }
     }
     private static TreeNode AddNode(CommonDiffNode aNode) {
@@ -186,7 +186,6 @@ public class DiffSummary : DiffDocBase
         TreeNode removeLeaf = null;
         TreeNode changeLeaf = null;
         TreeNode moveFromLeaf = null;
-        TreeNode moveToLeaf = null;
         // A node that already has its own branch reuses it for attributes of the same operation,
         // so they do not add a second entry. A MoveTo node skips its attributes entirely.
         if (aLeaf != null)

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using System.Reflection;
 using Microsoft.XmlDiffPatch;
 using ESCommon.Rtf;
 
@@ -84,8 +83,7 @@ namespace NorroNex.XmlDiffPatch.View
         {
             if (aNode._nodeType == XmlNodeType.Element)
             {
-                XmlDiffViewElement iNode = (XmlDiffViewElement) aNode;
-                BuildRTFDocs(iNode);
+                BuildRTFDocs((XmlDiffViewElement)aNode);
             }
             else if (aNode._nodeType == XmlNodeType.XmlDeclaration)
                 BuildDeclarationTag(aNode);
@@ -100,13 +98,11 @@ namespace NorroNex.XmlDiffPatch.View
 
         private static void BuildRTFDocs(XmlDiffViewElement newNode)
         {
-                        bool ElementNameChange = false;
             XmlDiffViewOperation opForColor = newNode._op;
             RtfParagraph[] paragraph = new RtfParagraph[2];
 
-            // paneNo is computed but never read in the loop. counter is the pane, where 0 writes
-            // the first document and 1 the second.
-            for (int paneNo = (int)1 + (int)opForColor, counter = 0; counter < 2; counter++ )
+            // counter is the pane, where 0 writes the first document and 1 the second.
+            for (int counter = 0; counter < 2; counter++ )
             {
                 RtfParagraph p1 = new RtfParagraph();
                 // Every paragraph starts with an open run in colour 1 (black). Unchanged text is
@@ -194,7 +190,6 @@ namespace NorroNex.XmlDiffPatch.View
         private static int ReadContents(RtfParagraphContentsCollection Contents)
         {
             int length = 0;
-            MemberInfo[] Members = null;
             RtfFormattedText fmt = null;
             RtfText stext = null;
             for (int counter = 0; counter < Contents.Count; counter++)
@@ -313,7 +308,7 @@ namespace NorroNex.XmlDiffPatch.View
                     case XmlDiffViewOperation.Change:
                         // Colour index is the operation's numeric value plus 1, so index 1 (black)
                         // lines up with operation value 0.
-                        clrVal = (int)1 + (int)op;
+                        clrVal = 1 + (int)op;
                         fmt = new RtfFormattedText(theprefix + ":", FontBold(op), clrVal);                        
                         p1.AppendText(fmt);
                         // The local name is appended to the coloured run as well, so on a prefix
@@ -334,7 +329,7 @@ namespace NorroNex.XmlDiffPatch.View
                 switch (op)
                 {
                     case XmlDiffViewOperation.Change:
-                        clrVal = (int)1 + (int)op;
+                        clrVal = 1 + (int)op;
                         p1.AppendText(new RtfFormattedText(thelocalName + " ", FontBold(op), clrVal));
                         testval = true;
                         break;
@@ -350,7 +345,7 @@ namespace NorroNex.XmlDiffPatch.View
 
         private static bool DrawRTFName(XmlDiffViewElement newNode, ref RtfFormattedText rfmtText, RtfParagraph p1, XmlDiffViewOperation opForColor, string tagStart, string tagEnd)
         {
-            int paneNo = (int)1 + (int)opForColor;
+            int paneNo = 1 + (int)opForColor;
             bool testval = false;
             // With prefixes ignored, a prefixed name is split in two. The prefix goes into the
             // black run and only the local name takes the operation colour.

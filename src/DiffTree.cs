@@ -288,11 +288,10 @@ namespace NorroNex.XmlDiffPatch.View
         {
             // A changed declaration shows the original text in pane 0 and the changed text in pane
             // 1; any other declaration shows the original text in both.
-            TreeNode[] theTreeNodes = new TreeNode[2];
-            theTreeNodes[0] = new TreeNode();
-            theTreeNodes[1] = new TreeNode();
+            TreeNode[] retNodes = new TreeNode[2];
+            retNodes[0] = new TreeNode();
+            retNodes[1] = new TreeNode();
 
-            TreeNode[] retNodes = theTreeNodes;
             if (aNode._op == XmlDiffViewOperation.Change)
             {
                 retNodes[0].Text = "<?xml " + aNode._value + "?>";
@@ -320,7 +319,6 @@ namespace NorroNex.XmlDiffPatch.View
             XmlDiffViewOperation newColor = XmlDiffViewOperation.Ignore;
             string thePrefix = newNode._prefix;
             string theLocalName = newNode._localName;
-            int i = 0;
             if (newNode._nodeType == System.Xml.XmlNodeType.Text)
             {// We don't need a prefix or a localname we need the value only.
                 
@@ -435,9 +433,6 @@ namespace NorroNex.XmlDiffPatch.View
 
         private static void DrawTreeNodeAttribute(TreeNode aLeaf, XmlDiffViewAttribute attr, XmlDiffViewOperation opForColor)
         {
-            // TI is not used below; colours come straight from opForColor.
-            int TI = (int)opForColor + 1; //add 1 because xmlns is an exception
-
             if (!DiffDocBase._ignorePrefixes)
             {
                 if (attr._prefix == "xmlns" || (attr._localName == "xmlns" && attr._prefix == string.Empty))
@@ -467,7 +462,6 @@ namespace NorroNex.XmlDiffPatch.View
         private static void DrawTreeNodeAttributeChange(TreeNode aLeaf, XmlDiffViewAttribute attr, string localName, string prefix, string value)
         {
             XmlDiffViewOperation newColor = XmlDiffViewOperation.Ignore;
-            int i = 0;
 
             if (prefix != string.Empty)
             {
@@ -581,7 +575,6 @@ namespace NorroNex.XmlDiffPatch.View
         public static void SetSelectNode(object NodeName,bool useSendObj)
         {
             CommonDiffNode theNode = (CommonDiffNode)NodeName;
-            String foreColor = "";
             string nodeTag1 = theNode._name;
             string nodeTag2 = theNode._name;
             if (theNode._nodeType == System.Xml.XmlNodeType.Text)
@@ -591,9 +584,6 @@ namespace NorroNex.XmlDiffPatch.View
                 if (theNode._changeInfo != null)
                 nodeTag2 = theNode._changeInfo._value;
             }
-            if (theNode._op == XmlDiffViewOperation.Remove) //Remove's don't push this information. We have to pop through the document for the info
-                    foreColor = string.Empty;
-
             if (!useSendObj && _selectedNodes != null)
             {//We are only going to select one. The node level must be declared in documents.
                 // This is the way to select a node 1 at a time.  I.E only the one node is selected
@@ -627,11 +617,9 @@ namespace NorroNex.XmlDiffPatch.View
                 // when we click 1 second node from the same document
                 // then it should select both.  This is for sort
                 // orders and moved documents.
-                CommonDiffNode iDiff = (CommonDiffNode)theNode;
-                FindLeaf(iDiff.DiffViewNode, _sourceTree.Nodes[0],nodeTag1);
+                FindLeaf(theNode.DiffViewNode, _sourceTree.Nodes[0],nodeTag1);
 
-                CommonDiffNode oDiff = (CommonDiffNode)theNode;
-                FindLeaf(oDiff.DiffViewNode, _compareTree.Nodes[0],nodeTag2);
+                FindLeaf(theNode.DiffViewNode, _compareTree.Nodes[0],nodeTag2);
 
             }
 

@@ -65,17 +65,17 @@ namespace NorroNex.XmlDiffPatch.View
         private static void BuildDeclarationTag(DataGridViewCell[] cells, XmlDiffViewNode aNode, int panelNo)
         {
             XmlDiffViewXmlDeclaration newDecl = (XmlDiffViewXmlDeclaration)aNode;
-            int TI = (int)newDecl._op;
+            int colorIndex = (int)newDecl._op;
             if (panelNo == 0)
             {
                 cells[1].Value = "xml";
-                cells[2].Style.BackColor = Color.FromName(BgColor[TI]);
+                cells[2].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                 cells[2].Value = newDecl._value;
             }
             if (panelNo == 1)
             {
                 cells[1].Value = "xml";
-                cells[2].Style.BackColor = Color.FromName(BgColor[TI]);
+                cells[2].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                 cells[2].Value = newDecl._changeInfo._value;
             }
         }
@@ -195,25 +195,25 @@ namespace NorroNex.XmlDiffPatch.View
         private static void DrawNodeName(CommonDiffNode newNode,
             DataGridViewCellCollection cells, XmlDiffViewOperation opForColor, int i)
         {
-            int TI = (int)opForColor;
+            int colorIndex = (int)opForColor;
             if (newNode._prefix != string.Empty)
             {
                 if (!_ignorePrefixes)
                 {
-                    cells[Columns[i, 0]].Style.BackColor = Color.FromName(BgColor[TI]);
+                    cells[Columns[i, 0]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                     cells[Columns[i, 0]].Value = newNode._prefix + ":";
-                    cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[TI]);
+                    cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                     cells[Columns[i, 1]].Value = newNode._localName;
                 }
                 else
                 {
-                    cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[TI]);
+                    cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                     cells[Columns[i, 1]].Value = newNode._name;
                 }
             }
             else
             {
-                cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[TI]);
+                cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                 cells[Columns[i, 1]].Value = newNode._name;
             }
         }
@@ -245,7 +245,7 @@ namespace NorroNex.XmlDiffPatch.View
         private static void DrawNodeAttribute(DataGridViewCellCollection cells, XmlDiffViewAttribute attr,
             XmlDiffViewOperation opForColor, int i)
         {
-            int TI = (int)opForColor;
+            int colorIndex = (int)opForColor;
             if (!_ignorePrefixes)
             {
                 // Namespace declarations, whether prefixed with xmlns or a bare xmlns, show their
@@ -253,24 +253,24 @@ namespace NorroNex.XmlDiffPatch.View
                 if (attr._prefix == "xmlns" || (attr._localName == "xmlns" && attr._prefix == string.Empty))
                 {
                     cells[Columns[i, 1]].Value = attr._name;
-                    cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[TI]);
+                    cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                     cells[Columns[i, 2]].Value = "=\"" + attr._value + "\"";
                 }
                 else
                 {
                     if (attr._prefix != string.Empty)
                         cells[Columns[i, 0]].Value = attr._prefix + ":";
-                    cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[TI]);
+                    cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                     cells[Columns[i, 1]].Value = attr._localName;
-                    cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[TI]);
+                    cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                     cells[Columns[i, 2]].Value = attr._value;
                 }
             }
             else
             {
-                cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[TI]);
+                cells[Columns[i, 1]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                 cells[Columns[i, 1]].Value = attr._localName;
-                cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[TI]);
+                cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[colorIndex]);
                 cells[Columns[i, 2]].Value = attr._value;
             }
 

@@ -194,8 +194,8 @@ namespace NorroNex.XmlDiffPatch.View
             RtfText stext = null;
             for (int counter = 0; counter < Contents.Count; counter++)
             {
-                string test1 = Contents[counter].GetType().Name;
-                switch (test1)
+                string typeName = Contents[counter].GetType().Name;
+                switch (typeName)
                 {
                     case "RtfText":
                         stext = (RtfText)Contents[counter];
@@ -213,22 +213,22 @@ namespace NorroNex.XmlDiffPatch.View
 
         private static void BuildDeclarationTag(XmlDiffViewNode aNode)
         {
-            XmlDiffViewXmlDeclaration NNode = (XmlDiffViewXmlDeclaration)aNode;
-            int changeStart = 0;
-            if (NNode._op == XmlDiffViewOperation.Change)
+            XmlDiffViewXmlDeclaration declNode = (XmlDiffViewXmlDeclaration)aNode;
+            int colorIndex = 0;
+            if (declNode._op == XmlDiffViewOperation.Change)
             {
                 RtfParagraph p1 = new RtfParagraph();
                 p1.AppendText("<?xml ");
-                changeStart = 7;
+                colorIndex = 7;
                 // The third argument is a colour-table index, so 7 selects the Green entry.
-                p1.AppendText(new RtfFormattedText(NNode._value, FontBold(NNode._op), changeStart));
+                p1.AppendText(new RtfFormattedText(declNode._value, FontBold(declNode._op), colorIndex));
                 p1.AppendText(new RtfFormattedText("?>"));
                 rtf1.Contents.Add(p1);
 
 
                 p1 = new RtfParagraph();
                 p1.AppendText("<?xml ");
-                p1.AppendText(new RtfFormattedText(NNode._changeInfo._value, FontBold(NNode._op), changeStart));
+                p1.AppendText(new RtfFormattedText(declNode._changeInfo._value, FontBold(declNode._op), colorIndex));
                 p1.AppendText(new RtfFormattedText("?>"));
                 rtf2.Contents.Add(p1);
             }
@@ -239,7 +239,7 @@ namespace NorroNex.XmlDiffPatch.View
 
 
 
-                p1.AppendText(new RtfFormattedText(NNode._value, FontBold(NNode._op)));
+                p1.AppendText(new RtfFormattedText(declNode._value, FontBold(declNode._op)));
                 p1.AppendText(new RtfFormattedText("?>"));
                 rtf1.Contents.Add(p1);
                 // An unchanged declaration adds the same paragraph object to both documents.
@@ -345,14 +345,14 @@ namespace NorroNex.XmlDiffPatch.View
 
         private static bool DrawRTFName(XmlDiffViewElement newNode, ref RtfFormattedText rfmtText, RtfParagraph p1, XmlDiffViewOperation opForColor, string tagStart, string tagEnd)
         {
-            int paneNo = 1 + (int)opForColor;
+            int colorIndex = 1 + (int)opForColor;
             bool testval = false;
             // With prefixes ignored, a prefixed name is split in two. The prefix goes into the
             // black run and only the local name takes the operation colour.
             if (newNode._prefix != string.Empty && DiffDocBase._ignorePrefixes)
             {
                 rfmtText.AppendText(tagStart + newNode._prefix + ":");
-                p1.AppendText(new RtfFormattedText(newNode._localName + tagEnd, FontBold(opForColor), paneNo));
+                p1.AppendText(new RtfFormattedText(newNode._localName + tagEnd, FontBold(opForColor), colorIndex));
                 testval = true;
             }
             else
@@ -381,7 +381,7 @@ namespace NorroNex.XmlDiffPatch.View
         {
             bool testval = false;
             XmlDiffViewOperation attrop = XmlDiffViewOperation.Ignore;
-            int paneNo = 0;
+            int colorIndex = 0;
             if (prefix != string.Empty)
             {
                 // The prefix comparison always uses the attribute's own prefix against
@@ -391,8 +391,8 @@ namespace NorroNex.XmlDiffPatch.View
                 switch (attrop)
                 {
                     case XmlDiffViewOperation.Change:
-                        paneNo = 1 + (int)attrop;
-                        RtfFormattedText fmt = new RtfFormattedText(prefix + ":", FontBold(attrop), paneNo);
+                        colorIndex = 1 + (int)attrop;
+                        RtfFormattedText fmt = new RtfFormattedText(prefix + ":", FontBold(attrop), colorIndex);
                         p1.AppendText(fmt);
                         rfmtText = new RtfFormattedText((RtfCharacterFormatting)0, 1);
                         p1.AppendText(rfmtText);
@@ -407,11 +407,11 @@ namespace NorroNex.XmlDiffPatch.View
             // black run is opened immediately, so the result is not reported through the return
             // value.
             attrop = (attr._localName == attr._changeInfo._localName) ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change;
-            paneNo = (int)attrop + 1;
+            colorIndex = (int)attrop + 1;
             switch (attrop)
             {
                 case XmlDiffViewOperation.Change:
-                    p1.AppendText(new RtfFormattedText(localName, FontBold(attrop), paneNo));
+                    p1.AppendText(new RtfFormattedText(localName, FontBold(attrop), colorIndex));
                     rfmtText = new RtfFormattedText((RtfCharacterFormatting)0, 1);
                     p1.AppendText(rfmtText);
                     break;
@@ -423,9 +423,9 @@ namespace NorroNex.XmlDiffPatch.View
             // A changed value is always drawn in colour index 7 (Green), whatever the operation.
             if (attr._value != attr._changeInfo._value)
             {
-                paneNo = 7;
+                colorIndex = 7;
                 p1.AppendText("=\"");
-                p1.AppendText(new RtfFormattedText(value, FontBold(XmlDiffViewOperation.Change), paneNo));
+                p1.AppendText(new RtfFormattedText(value, FontBold(XmlDiffViewOperation.Change), colorIndex));
                 p1.AppendText("\"");
                 rfmtText = new RtfFormattedText((RtfCharacterFormatting)0, 1);
                 p1.AppendText(rfmtText);
@@ -441,9 +441,9 @@ namespace NorroNex.XmlDiffPatch.View
         private static bool DrawRTFAttribute(RtfParagraph p1, ref RtfFormattedText rfmtText,
             XmlDiffViewAttribute attr, XmlDiffViewOperation opForColor)
         {
-            int paneNo;
+            int colorIndex;
 
-            paneNo = (int)opForColor + 1;
+            colorIndex = (int)opForColor + 1;
             bool testval = false;
             if (!DiffDocBase._ignorePrefixes)
             {
@@ -462,7 +462,7 @@ namespace NorroNex.XmlDiffPatch.View
                             rfmtText.AppendText("=\"" + attr._value + "\"");
                             break;
                         default:
-                            p1.AppendText(new RtfFormattedText("=\"" + attr._value + "\"", FontBold(opForColor), paneNo));
+                            p1.AppendText(new RtfFormattedText("=\"" + attr._value + "\"", FontBold(opForColor), colorIndex));
                             testval = true;
                             break;
                     }
@@ -481,7 +481,7 @@ namespace NorroNex.XmlDiffPatch.View
                             break;
                         default:
                             p1.AppendText(new RtfFormattedText(attr._localName + "=\"" + attr._value + "\"",
-                                FontBold(opForColor), paneNo));
+                                FontBold(opForColor), colorIndex));
                             testval = true;
                             break;
                     }
@@ -497,7 +497,7 @@ namespace NorroNex.XmlDiffPatch.View
                         break;
                     default:
                         p1.AppendText(new RtfFormattedText(attr._localName + "=\"" + attr._value + "\"",
-                            FontBold(opForColor), paneNo));
+                            FontBold(opForColor), colorIndex));
                         testval = true;
                         break;
                 }

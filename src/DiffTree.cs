@@ -117,25 +117,25 @@ namespace NorroNex.XmlDiffPatch.View
             {
             
 
-                TreeNode[] theTreeNodes1 = TreeInterateNodes(theNode);
+                TreeNode[] theTreeNodes = TreeInterateNodes(theNode);
 
-                if (theTreeNodes1[0] != null)
-                    theTreeNodes1[0].Expand();
-                if (theTreeNodes1[1] != null)
-                    theTreeNodes1[1].Expand();
+                if (theTreeNodes[0] != null)
+                    theTreeNodes[0].Expand();
+                if (theTreeNodes[1] != null)
+                    theTreeNodes[1].Expand();
 
 
                 // A full build adds every top-level pair as a root of each tree; a redraw adds its
                 // pair under the last node, or as the root of an empty tree.
                 if (_sourceTree.Nodes.Count == 0 || StartNode == null)
-                    _sourceTree.Nodes.Add(theTreeNodes1[0]);
+                    _sourceTree.Nodes.Add(theTreeNodes[0]);
                 else
-                    lastNode1.Nodes.Add(theTreeNodes1[0]);
+                    lastNode1.Nodes.Add(theTreeNodes[0]);
 
                 if (_compareTree.Nodes.Count == 0 || StartNode == null)
-                    _compareTree.Nodes.Add(theTreeNodes1[1]);
+                    _compareTree.Nodes.Add(theTreeNodes[1]);
                 else
-                    lastNode2.Nodes.Add(theTreeNodes1[1]);
+                    lastNode2.Nodes.Add(theTreeNodes[1]);
 
                 // A redraw adds exactly one subtree and then stops.
                 if (StartNode == null)

@@ -9,7 +9,7 @@ namespace NorroNex.XmlDiffPatch.View
 
         public static TreeNode XPathString(string xpath)
         {
-            TreeNode testnode = new TreeNode("Results");
+            TreeNode results = new TreeNode("Results");
             // Queries start from the root element, the first top-level element, whether or not an
             // XML declaration stands before it. Both the root and the context argument are that
             // same node.
@@ -50,10 +50,10 @@ namespace NorroNex.XmlDiffPatch.View
                 }
                 TreeNode resultNode = new TreeNode(nodeText);
                 resultNode.Tag = xList.Current;
-                testnode.Nodes.Add(resultNode);
+                results.Nodes.Add(resultNode);
             }
 
-            return testnode;
+            return results;
         }
 
         

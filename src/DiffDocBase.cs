@@ -16,7 +16,7 @@ namespace NorroNex.XmlDiffPatch.View {
 		private static string _filePath2 = "";
 		/// <summary>
 		/// Indexed by the integer value of XmlDiffViewOperation, so the enum order and this array
-		/// must stay in step; index 6 is also used directly as the colour for a changed value.
+		/// must stay in step; the Change entry is also the colour for a changed value.
 		/// </summary>
 		internal readonly static string[] BgColor = { "white", "white", "orange", "Yellow", "red", "Yellow", "lightgreen" };
 		protected static bool _ignorePrefixes = true;

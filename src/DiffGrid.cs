@@ -234,8 +234,8 @@ namespace NorroNex.XmlDiffPatch.View
             cells[Columns[i, 1]].Value = localName;
             if (attr._value != attr._changeInfo._value)
             {
-                // Value colour is fixed at index 6 whatever the operation.
-                cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[6]);
+                // Value colour is fixed at the Change entry whatever the operation.
+                cells[Columns[i, 2]].Style.BackColor = Color.FromName(BgColor[(int)XmlDiffViewOperation.Change]);
                 cells[Columns[i, 2]].Value = "=\"" + value + "\"";
             }
             else

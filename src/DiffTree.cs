@@ -295,7 +295,7 @@ namespace NorroNex.XmlDiffPatch.View
             if (aNode._op == XmlDiffViewOperation.Change)
             {
                 retNodes[0].Text = "<?xml " + aNode._value + "?>";
-                retNodes[0].BackColor = System.Drawing.Color.FromName(BgColor[6]);
+                retNodes[0].BackColor = System.Drawing.Color.FromName(BgColor[(int)XmlDiffViewOperation.Change]);
                 retNodes[1].Text = "<?xml " + aNode._changeInfo._value + "?>";
                 retNodes[1].BackColor = System.Drawing.Color.FromName(BgColor[(int)aNode._op]);
             }
@@ -478,9 +478,9 @@ namespace NorroNex.XmlDiffPatch.View
                 aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)newColor]);
             }
 
-            // A changed value overrides the name colour with index 6 for the whole leaf.
+            // A changed value overrides the name colour with the Change entry for the whole leaf.
             if (attr._value != attr._changeInfo._value)
-                aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[6]);
+                aLeaf.BackColor = System.Drawing.Color.FromName(BgColor[(int)XmlDiffViewOperation.Change]);
             aLeaf.Text = aLeaf.Text + "=\"" + value + "\"";
 
         }

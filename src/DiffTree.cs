@@ -337,7 +337,7 @@ namespace NorroNex.XmlDiffPatch.View
                     thePrefix = newNode._changeInfo._prefix;
                     theLocalName = newNode._changeInfo._localName;
                 }
-                if (thePrefix != string.Empty)
+                if (!string.IsNullOrEmpty(thePrefix))
                 {
                     newColor = _ignorePrefixes ? XmlDiffViewOperation.Ignore : (newNode._prefix == newNode._changeInfo._prefix ? XmlDiffViewOperation.Match : XmlDiffViewOperation.Change);
                     

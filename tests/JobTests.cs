@@ -118,6 +118,13 @@ namespace DiffView.Tests
             DiffTree.SelectedNodes = null;
             Assert.Equal(3, trees[1].Nodes[1].Nodes[2].Nodes.Count);
             Assert.Equal(new[] { "title", "price" }, Diff.Texts(trees[1].Nodes[1].Nodes[0].Nodes));
+
+            // A changed comment has no name, so its leaf reads the same in both trees.
+            Diff.Load("<r><!--a--></r>", "<r><!--b--></r>");
+            trees = Diff.Trees();
+            TreeNode comment = trees[1].Nodes[0].Nodes[0];
+            Assert.Equal(trees[0].Nodes[0].Nodes[0].Text, comment.Text);
+            Assert.Equal(Color.FromName("lightgreen"), comment.BackColor);
         }
 
         [Fact]

@@ -22,8 +22,7 @@ namespace NorroNex.XmlDiffPatch.View
             // Colour table order is significant. Indices are computed as operation + 1, 7 is used
             // for changed values and 8 for padding. Both documents must keep an identical table.
             rtf1.DefaultFont = 2;
-            RtfColorCollection rtfcolorcol = rtf1.ColorTable;
-            rtfcolorcol.AddRange(new RtfColor[]{
+            rtf1.ColorTable.AddRange(new RtfColor[]{
 		        new RtfColor(System.Drawing.Color.Black),
 		        new RtfColor(System.Drawing.Color.Black),
 		        new RtfColor(System.Drawing.Color.Orange), 
@@ -37,9 +36,8 @@ namespace NorroNex.XmlDiffPatch.View
             rtf2.FontTable.Add(new RtfFont("Constantia"));
             rtf2.FontTable.Add(new RtfFont("Calibri"));
             rtf2.DefaultFont = 2;
-            RtfColorCollection rtfcolorcol2 = rtf2.ColorTable;
 
-            rtfcolorcol2.AddRange(new RtfColor[]{
+            rtf2.ColorTable.AddRange(new RtfColor[]{
 		        new RtfColor(System.Drawing.Color.Black),
 		        new RtfColor(System.Drawing.Color.Black),
 		        new RtfColor(System.Drawing.Color.Orange), 
@@ -190,20 +188,16 @@ namespace NorroNex.XmlDiffPatch.View
         private static int ReadContents(RtfParagraphContentsCollection Contents)
         {
             int length = 0;
-            RtfFormattedText fmt = null;
-            RtfText stext = null;
             for (int counter = 0; counter < Contents.Count; counter++)
             {
                 string typeName = Contents[counter].GetType().Name;
                 switch (typeName)
                 {
                     case "RtfText":
-                        stext = (RtfText)Contents[counter];
-                        length += stext.Text.Length;
+                        length += ((RtfText)Contents[counter]).Text.Length;
                         break;
                     case "RtfFormattedText":
-                        fmt = (RtfFormattedText)Contents[counter];
-                        length += fmt.Text.Length;
+                        length += ((RtfFormattedText)Contents[counter]).Text.Length;
                         break;
                 }
 
@@ -280,8 +274,7 @@ namespace NorroNex.XmlDiffPatch.View
         /// </summary>
         private static RtfCharacterFormatting FontBold(XmlDiffViewOperation opForColor)
         {
-            RtfCharacterFormatting newVal = 0;
-            return newVal;
+            return 0;
         }
 
         private static bool DrawRTFNameChange(ref RtfFormattedText rfmtText, RtfParagraph p1, XmlDiffViewElement newNode, bool toggle)
@@ -392,8 +385,7 @@ namespace NorroNex.XmlDiffPatch.View
                 {
                     case XmlDiffViewOperation.Change:
                         colorIndex = 1 + (int)attrop;
-                        RtfFormattedText fmt = new RtfFormattedText(prefix + ":", FontBold(attrop), colorIndex);
-                        p1.AppendText(fmt);
+                        p1.AppendText(new RtfFormattedText(prefix + ":", FontBold(attrop), colorIndex));
                         rfmtText = new RtfFormattedText((RtfCharacterFormatting)0, 1);
                         p1.AppendText(rfmtText);
                         break;

@@ -81,19 +81,19 @@ namespace NorroNex.XmlDiffPatch.View {
 		/// node other than aDiff that shares its non-zero operation id. Recursion depth grows with
 		/// document depth and sibling count.
 		/// </summary>
-		internal static void SearchByOpId(CommonDiffNode sDiff,CommonDiffNode aDiff, System.Collections.ArrayList theStuff) {
+		internal static void SearchByOpId(CommonDiffNode sDiff,CommonDiffNode aDiff, System.Collections.ArrayList matches) {
 			if (aDiff.DiffViewNode != sDiff.DiffViewNode &&   // Don't want the same thing twice
 				!sDiff._opid.Equals(0) &&   //We don't want to search unidentified objects
 				sDiff._opid.Equals(aDiff._opid) //this object comes from the same original node
 				) 
 			{
-				theStuff.Add(sDiff);
+				matches.Add(sDiff);
 			}
 
 			if (sDiff.FirstChildNode != null)
-				SearchByOpId(CommonDiffNode.GeneralizeNode(sDiff.FirstChildNode),aDiff,theStuff);
+				SearchByOpId(CommonDiffNode.GeneralizeNode(sDiff.FirstChildNode),aDiff,matches);
 			if (sDiff._nextSibbling != null) //if (next)
-				SearchByOpId(CommonDiffNode.GeneralizeNode(sDiff._nextSibbling),aDiff,theStuff);
+				SearchByOpId(CommonDiffNode.GeneralizeNode(sDiff._nextSibbling),aDiff,matches);
 		}
 		/// <summary>
 		/// Shows the operation id of the node in a messagebox
